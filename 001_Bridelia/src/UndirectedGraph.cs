@@ -5,20 +5,26 @@ namespace Bridelia
 {
   public class UndirectedGraph : IGraph
   {
-    public IEnumerable<INode> Nodes { get; private set; }
+    private readonly HashSet<INode> _nodes = new HashSet<INode>();
+    private readonly List<IEdge> _edges = new List<IEdge>();
 
-    public IEnumerable<IEdge> Edges { get; private set; }
+    public IEnumerable<INode> Nodes => _nodes;
+
+    public IEnumerable<IEdge> Edges => _edges;
 
     public void AddNode(INode node)
     {
+      _nodes.Add(node);
     }
 
     public void RemoveNode(INode node)
     {
+      _nodes.Remove(node);
     }
 
     public void AddEdge(IEdge edge)
     {
+      _edges.Add(edge);
     }
   }
 }

@@ -1,0 +1,9 @@
+namespace Bridelia
+{
+  /// <summary>
+  /// An edge of an IGraph.
+  /// </summary>
+  public interface IEdge
+  {
+  }
+}

@@ -1,0 +1,9 @@
+namespace Bridelia
+{
+  /// <summary>
+  /// A node of an IGraph.
+  /// </summary>
+  public interface INode
+  {
+  }
+}
