@@ -157,7 +157,7 @@ namespace Bridelia
             dirVector += DirectionBasedOnPressure(heatmap, ItemsOnMap(gameState), (_mapInfo.TileWidth + _mapInfo.TileHeight) / 2, dirVector, new Point((int)newPos.X, (int)newPos.Y));
 
             // Normalizing a zero vector gives NaN. That happens if the target equals the player's
-            // tile, or if no sample contributed any pressure.
+            // tile; a zero pressure adds nothing and leaves the path direction.
             if (double.IsNaN(dirVector.X) || double.IsNaN(dirVector.Y))
                 throw new Exception("What, Nan!");
             // ********** End of Heatmap Modifications
@@ -221,7 +221,7 @@ namespace Bridelia
 
         /// <summary>
         /// Samples every 4th pixel in a square of side 2×radius around pos and sums the pulls and
-        /// pushes. Returns a unit vector, or NaN if the sum is zero.
+        /// pushes. Returns a unit vector, or zero if the sum is zero.
         /// </summary>
         private Vector2d DirectionBasedOnPressure(Heatmap heatmap, List<Rectangle> items, int radius, Vector2d dir, Point pos)
         {
@@ -280,7 +280,7 @@ namespace Bridelia
                     normal += normVec * 4;
                 }
             }
-            return Vector2d.Normalize(normal);
+            return normal == Vector2d.Zero ? normal : Vector2d.Normalize(normal);
         }
 
         /// <summary>

@@ -78,8 +78,9 @@ namespace Bridelia
 
                     Vector2d end = state.Position + state.Direction;
 
-                    g.DrawLine(new Pen(Color.Blue, 5.0f), (float)state.Position.X, (float)state.Position.Y, (float)end.X,
-                        (float)end.Y);
+                    using (Pen pen = new Pen(Color.Blue, 5.0f))
+                        g.DrawLine(pen, (float)state.Position.X, (float)state.Position.Y, (float)end.X,
+                            (float)end.Y);
                     if (state.Path != null)
                     {
                         // Draw path
@@ -94,7 +95,7 @@ namespace Bridelia
                         }
 
                         if (path.Count > 0)
-                            g.DrawRectangles(new Pen(Color.Cyan), path.ToArray());
+                            g.DrawRectangles(Pens.Cyan, path.ToArray());
                     }
                     
                 };
