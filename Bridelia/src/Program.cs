@@ -14,9 +14,8 @@ namespace Bridelia
         [STAThread]
         static void Main(string[] args)
         {
-            InteropService interopService;
             // Name, id, host and port passed to the game connection.
-            interopService = new InteropService("Bridelia", -1, "127.0.0.1", 31337);
+            InteropService interopService = new InteropService("Bridelia", -1, "127.0.0.1", 31337);
 
             AIEngine aiEngine;
             try

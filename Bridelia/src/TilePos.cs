@@ -34,7 +34,7 @@ namespace Bridelia
         {
             int dx = X - a.X;
             int dy = Y - a.Y;
-            return (double)Math.Sqrt(dx * dx + dy * dy);
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
         public double ManhattenDistance(TilePos a)

@@ -16,7 +16,7 @@ namespace Bridelia
         /// <param name="a"></param>
         /// <param name="b"></param>
         /// <returns></returns>
-        public static double AngleBetween(this OpenTK.Vector2d a, ref OpenTK.Vector2d b)
+        public static double AngleBetween(this Vector2d a, ref Vector2d b)
         {
             // Cross and dot scale together, so vector lengths do not affect the angle. For
             // example, a=(1,0) and b=(0,1) give 90. A zero vector yields 0.

@@ -11,7 +11,7 @@ namespace UserControl
             InteropService service = new InteropService("Bridelia", 
                 -1, "127.0.0.1", 31337);
             // A zero byte signals readiness before states arrive.
-            service.Send((byte)0);
+            service.Send(0);
             while (true)
             {
                 // Blocking on Result keeps to one command per received state.
